@@ -1,0 +1,130 @@
+using System.Collections;
+using UnityEngine;
+
+[System.Serializable]
+public class GestapoOfficer : MonoBehaviour
+{
+    public int currentDamage;
+    public int damageLimit = 10;
+    private int damageEffect;
+    private bool killed = false;
+
+    private HingeJoint HJoint;
+
+    private Texture2D originalTexture;
+
+    private float timer;
+    private bool timerActive;
+    private bool initalized;
+
+    public virtual void Start()
+    {
+        // The renderer gets its own copy of the texture, and the original is kept so Finished can
+        // restore it.
+        originalTexture = GetComponent<Renderer>().material.mainTexture as Texture2D;
+        var programTexture = Instantiate(GetComponent<Renderer>().material.mainTexture) as Texture2D;
+        GetComponent<Renderer>().material.mainTexture = programTexture;
+
+        HJoint = transform.GetComponent("HingeJoint") as HingeJoint;
+    }
+    public virtual void FixedUpdate()
+    {
+        var toggle = true;
+        if(timerActive == toggle) timer += Time.deltaTime;
+    }
+    public virtual void HitDistance(float distance)
+    {
+        // Integer damage falloff, one point per 4 units of distance: a distance of 10 gives 2. It
+        // must be set before ApplyDamage to take effect.
+        damageEffect = (int) (distance / 4);
+    }
+    public virtual void ApplyDamage(string hit)
+    {
+        int dmg;
+        // A head hit does damageLimit / 1.5 minus falloff, truncated. With the default of 10 that
+        // is at most 6, so one head hit never fells the target alone.
+        var extraHeadDamage = (float) (damageLimit / 1.5f);
+
+        if(hit == "Head")
+        {
+            dmg = (int) (extraHeadDamage - damageEffect);
+            // Head and heart hits raise allHits only while it is below allShots. Other hits always
+            // add 0.5.
+            if(!(DemoControls.allHits >= DemoControls.allShots)) DemoControls.allHits += 2.5f;
+        }
+        else if(hit == "Heart")
+        {
+            if(!(DemoControls.allHits >= DemoControls.allShots)) DemoControls.allHits += 1.5f;
+            dmg = (int) (6 - damageEffect);
+        }
+        else
+        {
+            DemoControls.allHits += 0.5f;
+            dmg = (int) (3 - damageEffect);
+        }
+
+        if(dmg < 0) dmg = 0;
+
+        currentDamage += dmg;
+
+        // The killed flag makes the target fall only once until Finished resets it.
+        if(currentDamage >= damageLimit && killed == false)
+        {
+            killed = true;
+
+            var _jSpring = HJoint.spring;
+            _jSpring.damper = 0.5f;
+            HJoint.spring = _jSpring;
+
+            var _tempTargetPos = HJoint.spring;
+            _tempTargetPos.targetPosition = -60;
+            HJoint.spring = _tempTargetPos;
+
+            StartCoroutine(Finished());
+        }
+    }
+    public virtual IEnumerator Finished()
+    {
+        var toggle = true;
+
+        print("TIME: " + timer);
+        // The reaction time is capped at 9 s. It is reported only from the second fall onward, and
+        // ResetTarget clears that flag.
+        if(!(timer <= 9)) timer = 9;
+
+        if(initalized == toggle)
+        {
+            GameObject DC = null;
+            DC = GameObject.Find("/GUI");
+            DC.BroadcastMessage("DisplayReactionSpeed",timer,SendMessageOptions.DontRequireReceiver);
+        }
+        initalized = true;
+
+        // After 5 s the texture, damage and hinge are restored, and timing starts again.
+        yield return new WaitForSeconds(5);
+        
+        GetComponent<Renderer>().material.mainTexture = originalTexture;
+        var programTexture = Instantiate(GetComponent<Renderer>().material.mainTexture) as Texture2D;
+        GetComponent<Renderer>().material.mainTexture = programTexture;
+        currentDamage = 0;
+        killed = false;
+
+
+        var _jSpring = HJoint.spring;
+        _jSpring.damper = 0.1f;
+        HJoint.spring = _jSpring;
+
+        var _tempTargetPos = HJoint.spring;
+        _tempTargetPos.targetPosition = 0;
+        HJoint.spring = _tempTargetPos;
+
+        timer = 0;
+        timerActive = true;
+    }
+    public virtual void ResetTarget()
+    {
+        timerActive = false;
+        timer = 0;
+        initalized = false;
+    }
+}
