@@ -49,7 +49,7 @@ public class Range
         action.FixedStock = Part("FixedStock", main, new Vector3(0, 0, 0), 0, new Vector3(0, -0.03f, 0.32f), new Vector3(0.04f, 0.08f, 0.22f));
         action.HandGrip = Part("HandGrip", main, new Vector3(0, 0, 0), 0, new Vector3(0, -0.05f, -0.2f), new Vector3(0.03f, 0.07f, 0.03f));
         action.RearSight = Part("RearSight", main, new Vector3(0, 0.04f, 0.12f), 359, new Vector3(0, 0.015f, 0), new Vector3(0.02f, 0.03f, 0.03f));
-        action.PistolTrigger = Part("PistolTrigger", main, new Vector3(0, -0.02f, 0.06f), 359, new Vector3(0, -0.015f, 0), new Vector3(0.02f, 0.03f, 0.015f));
+        action.PistolTrigger = Part("PistolTrigger", main, new Vector3(0, -0.02f, 0.08f), 359, new Vector3(0, -0.015f, 0), new Vector3(0.02f, 0.03f, 0.015f));
         var magazine = action.Magazine.gameObject.AddComponent<Magazine>();
         magazine.bulletSlots = new GameObject[5];
         for (int i = 0; i < magazine.bulletSlots.Length; i++)
@@ -57,7 +57,7 @@ public class Range
 
         action.bulletPoint = Make("bulletPoint", main, new Vector3(0, 0.03f, 0)).transform;
         action.bulletExit = Make("bulletExit", main, new Vector3(0, 0.02f, -0.45f)).transform;
-        controls.SightCamSlot = Make("SightCamSlot", main, new Vector3(0, 0.07f, 0.25f), new Vector3(0, 180, 0)).transform;
+        controls.SightCamSlot = Make("SightCamSlot", main, new Vector3(0, 0.09f, 0.25f), new Vector3(0, 180, 0)).transform;
         action.altFireSoundObject = Sound(Make("altFireSound", main, new Vector3(0, 0.02f, -0.4f)), "fire").transform;
         action.ricochetObject = Sound(Make("ricochet", main, new Vector3(0, 0, -1)), null).transform;
         action.gunSmoke = Make("gunSmoke", action.bulletPoint, new Vector3(0, 0, 0)).AddComponent<ParticleSystem>();
