@@ -7,14 +7,13 @@ namespace UnityEngine
 {
     public class Camera : Component
     {
-        public float fieldOfView = 60;
-
         /// <summary>The camera on the object tagged MainCamera.</summary>
         public static Camera main => GameObject.FindWithTag("MainCamera")?.GetComponent<Camera>();
 
-        // Half the view's height and width at one unit ahead; the camera looks along its +z.
-        float TanY => MathF.Tan(fieldOfView * MathF.PI / 360);
-        float TanX => TanY * Screen.width / Screen.height;
+        // Half the view's height and width at one unit ahead, for a 60° field of view; the camera
+        // looks along its +z.
+        static float TanY => MathF.Tan(MathF.PI / 6);
+        static float TanX => TanY * Screen.width / Screen.height;
 
         public Ray ScreenPointToRay(Vector3 position)
         {
