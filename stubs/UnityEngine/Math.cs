@@ -29,7 +29,8 @@ namespace UnityEngine
         public override int GetHashCode() => HashCode.Combine(x, y, z);
         public static Vector3 Cross(Vector3 a, Vector3 b) =>
             new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
-        public override string ToString() => $"({x:0.###}, {y:0.###}, {z:0.###})";
+        public override string ToString() => $"({Show(x)}, {Show(y)}, {Show(z)})";
+        static string Show(float v) => (MathF.Round(v, 3) + 0f).ToString(System.Globalization.CultureInfo.InvariantCulture);
     }
 
     /// <summary>A rotation; Euler angles apply z, then x, then y, all in degrees.</summary>
