@@ -49,7 +49,7 @@ public class Host
     static bool Number(string text, out float value) =>
         float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 
-    public static void Wait(float seconds)
+    static void Wait(float seconds)
     {
         for (int i = (int)MathF.Round(seconds / Time.deltaTime); i > 0; i--) Engine.Frame();
     }
