@@ -213,7 +213,6 @@ namespace UnityEngine
 
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
         public Vector3 TransformDirection(float x, float y, float z) => rotation * new Vector3(x, y, z);
-        internal Vector3 TransformPoint(Vector3 point) => position + rotation * point;
         internal Vector3 InverseTransformPoint(Vector3 point) => Quaternion.Inverse(rotation) * (point - position);
 
         /// <summary>True for this transform and for any below it.</summary>
