@@ -735,8 +735,10 @@ public class TommyGun_action : MonoBehaviour
                 pixelUV.x *= tex.width;
                 pixelUV.y *= tex.height;
 
-                // The target texture must be readable, and the stamp must lie fully inside it, or
-                // GetPixels and SetPixels fail near the edges.
+                // The target texture must be readable. Near an edge the stamp is shifted inward so
+                // that it lies fully inside it.
+                pixelUV.x = Mathf.Clamp(pixelUV.x, 16, tex.width - myTexture.width + 16);
+                pixelUV.y = Mathf.Clamp(pixelUV.y, 16, tex.height - myTexture.height + 16);
                 lastPixels = tex.GetPixels((int)(pixelUV.x - 16), (int)(pixelUV.y - 16),
                         myTexture.width, myTexture.height, 0);
                 Color[] newColorList = new Color[lastPixels.Length];

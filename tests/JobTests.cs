@@ -153,6 +153,12 @@ public class JobTests : RangeTest
         Assert.Contains(tex.GetPixels(0, 0, 128, 128, 0), c => c.r < 0.5f);
         Assert.NotEqual(default, range.boss.GetComponent<Rigidbody>().force);
         Assert.Equal(5, range.boss.GetComponent<GangsterBoss>().currentDamage); // heart 6 less 1 for ~6 units
+
+        // A hit within 16 px of the texture's edge is marked inside it and counts like any other.
+        Run("mouse 305 300", "wait 0.5", "key Space", "release Space", "wait 0.2");
+        Assert.DoesNotContain(log, line => line.StartsWith("Exception"));
+        Assert.Equal(7, range.boss.GetComponent<GangsterBoss>().currentDamage);
+        Assert.Equal(3, DemoControls.allShots);
     }
 
     [Fact]

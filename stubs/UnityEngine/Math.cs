@@ -122,6 +122,7 @@ namespace UnityEngine
 
     public static class Mathf
     {
+        public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
         public static float Lerp(float a, float b, float t) => a + (b - a) * Math.Clamp(t, 0, 1);
     }
 
