@@ -104,6 +104,8 @@ public class GangsterBoss : MonoBehaviour
         // After 5 s the texture, damage and hinge are restored, and timing starts again.
         yield return new WaitForSeconds(5);
         
+        // The marked copy is destroyed before a fresh one replaces it.
+        Destroy(GetComponent<Renderer>().material.mainTexture);
         GetComponent<Renderer>().material.mainTexture = originalTexture;
         var programTexture = Instantiate(GetComponent<Renderer>().material.mainTexture) as Texture2D;
         GetComponent<Renderer>().material.mainTexture = programTexture;

@@ -33,7 +33,7 @@ namespace UnityEngine
         }
 
         /// <summary>Removes the object from the scene after that many seconds of game time.</summary>
-        public static void Destroy(Object obj, float t) => Engine.destroyAt.Add((Time.time + t, obj));
+        public static void Destroy(Object obj, float t = 0) => Engine.destroyAt.Add((Time.time + t, obj));
     }
 
     public class GameObject : Object
