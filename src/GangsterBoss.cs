@@ -32,8 +32,7 @@ public class GangsterBoss : MonoBehaviour
     }
     public virtual void FixedUpdate()
     {
-        var toggle = true;
-        if(timerActive == toggle) timer += Time.deltaTime;
+        if(timerActive) timer += Time.deltaTime;
     }
     public virtual void HitDistance(float distance)
     {
@@ -49,19 +48,19 @@ public class GangsterBoss : MonoBehaviour
         // the falloff is under 5. Any result below 0 becomes 0.
         if(hit == "Head")
         {
-            dmg = (int) (damageLimit + 5 - damageEffect);
+            dmg = damageLimit + 5 - damageEffect;
             // Head and heart hits raise allHits only while it is below allShots.
-            if(!(DemoControls.allHits >= DemoControls.allShots)) DemoControls.allHits += 2.5f;
+            if(DemoControls.allHits < DemoControls.allShots) DemoControls.allHits += 2.5f;
         }
         else if(hit == "Heart")
         {
-            if(!(DemoControls.allHits >= DemoControls.allShots)) DemoControls.allHits += 1.5f;
-            dmg = (int) (6 - damageEffect);
+            if(DemoControls.allHits < DemoControls.allShots) DemoControls.allHits += 1.5f;
+            dmg = 6 - damageEffect;
         }
         else
         {
             DemoControls.allHits += 0.5f;
-            dmg = (int) (3 - damageEffect);
+            dmg = 3 - damageEffect;
         }
 
         if(dmg < 0) dmg = 0;
@@ -73,30 +72,24 @@ public class GangsterBoss : MonoBehaviour
         {
             killed = true;
 
-            var _jSpring = HJoint.spring;
-            _jSpring.damper = 0.5f;
-            HJoint.spring = _jSpring;
-
-            var _tempTargetPos = HJoint.spring;
-            _tempTargetPos.targetPosition = -60;
-            HJoint.spring = _tempTargetPos;
+            var spring = HJoint.spring;
+            spring.damper = 0.5f;
+            spring.targetPosition = -60;
+            HJoint.spring = spring;
 
             StartCoroutine(Finished());
         }
     }
     public virtual IEnumerator Finished()
     {
-        var toggle = true;
-
         print("TIME: " + timer);
         // The reaction time is capped at 9 s. It is reported only from the second fall onward, and
         // ResetTarget clears that flag.
-        if(!(timer <= 9)) timer = 9;
+        if(timer > 9) timer = 9;
 
-        if(initalized == toggle)
+        if(initalized)
         {
-            GameObject DC = null;
-            DC = GameObject.Find("/GUI");
+            GameObject DC = GameObject.Find("/GUI");
             DC.BroadcastMessage("DisplayReactionSpeed",timer,SendMessageOptions.DontRequireReceiver);
         }
         initalized = true;
@@ -113,13 +106,10 @@ public class GangsterBoss : MonoBehaviour
         killed = false;
 
 
-        var _jSpring = HJoint.spring;
-        _jSpring.damper = 0.1f;
-        HJoint.spring = _jSpring;
-
-        var _tempTargetPos = HJoint.spring;
-        _tempTargetPos.targetPosition = 0;
-        HJoint.spring = _tempTargetPos;
+        var spring = HJoint.spring;
+        spring.damper = 0.1f;
+        spring.targetPosition = 0;
+        HJoint.spring = spring;
 
         timer = 0;
         timerActive = true;
