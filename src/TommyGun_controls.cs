@@ -31,8 +31,6 @@ public class TommyGun_controls : MonoBehaviour
     }
     public virtual void OnGUI()
     {
-        var toggle = true;
-
         GUI.color = Color.red;
 
         if(moveByKeys == true)
@@ -49,8 +47,7 @@ public class TommyGun_controls : MonoBehaviour
                 // Resetting P1 restarts the position ease in Update for the new mode.
                 P1 = 0;
                 actionScript.maintenanceMode = false;
-                GameObject gui = null;
-                gui = GameObject.Find("/GUI");
+                GameObject gui = GameObject.Find("/GUI");
                 // The GUI object and its children are told that maintenance mode is now off.
                 // Objects without a SetMode handler are ignored.
                 gui.BroadcastMessage("SetMode",false,SendMessageOptions.DontRequireReceiver);
@@ -109,13 +106,11 @@ public class TommyGun_controls : MonoBehaviour
             }
         }
         // The recoil checkbox is drawn only in maintenance mode.
-        if(actionScript.maintenanceMode == toggle)
+        if(actionScript.maintenanceMode)
             actionScript.Recoil = GUI.Toggle(new Rect(70, 180, 100, 30), actionScript.Recoil, " USE RECOIL");
     }
     public virtual void Update()
     {
-        var toggle = true;
-
         // P1 grows by 5 per second and Lerp clamps t at 1, so each ease ends about 0.2 s after P1
         // is reset.
         P1 += Time.deltaTime * 5;
@@ -151,7 +146,7 @@ public class TommyGun_controls : MonoBehaviour
         {
             // Full auto is set only while a magazine is mounted. Releasing Space starts
             // ResetActuator.
-            if(actionScript.magazineIsMounted == toggle) actionScript.ShootFullAuto = true;
+            if(actionScript.magazineIsMounted) actionScript.ShootFullAuto = true;
             actionScript.PullTrigger();
         }
         if(Input.GetKeyUp(KeyCode.Space))
@@ -178,7 +173,7 @@ public class TommyGun_controls : MonoBehaviour
             }
         }
 
-        if(moveByKeys == toggle)
+        if(moveByKeys)
         {
             // There is no deltaTime here, so a full axis turns the gun 5° per frame around world
             // up and 3° per frame around its own x axis.
@@ -187,42 +182,42 @@ public class TommyGun_controls : MonoBehaviour
             transform.Rotate(0, _right, 0, Space.World);
 		    transform.Rotate(-_up, 0, 0);
         }
-        else if(moveByMouse == toggle)
+        else if(moveByMouse)
         {
 
-            var _tempMousePos = (Vector2) Input.mousePosition;
+            var mousePos = Input.mousePosition;
 
-            var _y2 = (float) 0;
+            var leftYaw = 0f;
             
-            if(actionScript.magazineIsMounted == toggle)
+            if(actionScript.magazineIsMounted)
             {
                 P2 = 0;
                 P3 += Time.deltaTime * 5;
                 // The left-edge yaw eases from 15° to 120° while a magazine is mounted and back to
                 // 15° once it is removed.
-                _y2 = Mathf.Lerp(15,120,P3);
+                leftYaw = Mathf.Lerp(15,120,P3);
             }
             if(actionScript.magazineIsMounted == false && !actionScript.maintenanceMode)
             {
                 P3 = 0;
                 P2 += Time.deltaTime * 5;
-                _y2 = Mathf.Lerp(120,15,P2);
+                leftYaw = Mathf.Lerp(120,15,P2);
             }
             if(!actionScript.maintenanceMode)
             {
 
                 // Mouse x maps linearly from the left-edge yaw to 240°. At mid-screen that gives
                 // 180° with the limit at 120°, or 127.5° with it at 15°.
-                var _z =  Mathf.Lerp(_y2,240,_tempMousePos.x / Screen.width);
-                var _newPos = transform.eulerAngles;
-                _newPos.y = _z;
-                transform.eulerAngles = _newPos;
+                var yaw =  Mathf.Lerp(leftYaw,240,mousePos.x / Screen.width);
+                var angles = transform.eulerAngles;
+                angles.y = yaw;
+                transform.eulerAngles = angles;
                 
                 // The bottom of the screen pitches the gun to 25° and the top to -25°.
-                var _z2 =  Mathf.Lerp(25,-25,_tempMousePos.y / Screen.height);
-                var _newPos2 = transform.localEulerAngles;
-                _newPos2.x = _z2;
-                transform.localEulerAngles = _newPos2;
+                var pitch =  Mathf.Lerp(25,-25,mousePos.y / Screen.height);
+                var localAngles = transform.localEulerAngles;
+                localAngles.x = pitch;
+                transform.localEulerAngles = localAngles;
             }
         }
     }
