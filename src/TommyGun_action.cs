@@ -322,15 +322,15 @@ public class TommyGun_action : MonoBehaviour
     /// Waits pause seconds before setting the pitch and playing, but the clip is swapped at once,
     /// so a sound already playing on that source changes clip immediately.
     /// </summary>
-    public IEnumerator PlayAudio(Transform @object, float pause, AudioClip Clip, float Pitch)
+    public IEnumerator PlayAudio(Transform soundObject, float pause, AudioClip Clip, float Pitch)
     {
-        if (@object.GetComponent<AudioSource>())
+        if (soundObject.GetComponent<AudioSource>())
         {
             if (Clip)
-                @object.GetComponent<AudioSource>().clip = Clip;
+                soundObject.GetComponent<AudioSource>().clip = Clip;
             yield return new WaitForSeconds(pause);
-            @object.GetComponent<AudioSource>().pitch = Pitch;
-            @object.GetComponent<AudioSource>().Play();
+            soundObject.GetComponent<AudioSource>().pitch = Pitch;
+            soundObject.GetComponent<AudioSource>().Play();
         }
         else
         {
@@ -343,7 +343,7 @@ public class TommyGun_action : MonoBehaviour
         rpmCount = MagazineRounds;
         // pixels holds the bullet-hole stamp, which is multiplied into a target's texture at each
         // hit.
-        myTexture = bulletHoleTex as Texture2D;
+        myTexture = bulletHoleTex;
         pixels = myTexture.GetPixels(0, 0, myTexture.width, myTexture.height, 0);
 
         if (!RearSightIsUp)
@@ -654,18 +654,18 @@ public class TommyGun_action : MonoBehaviour
         }
         if (loadActuator == true)
         {
-            float Spd1;
+            float speed;
             // A loaded actuator moves slowly (0.75 per second) and an unloaded one fast (10 per
             // second); this also applies while ActuatorLoading runs.
             if (actuatorIsLoaded == true)
             {
-                Spd1 = 0.75f;
+                speed = 0.75f;
             }
             else
             {
-                Spd1 = 10;
+                speed = 10;
             }
-            P5 += Spd1 * Time.deltaTime;
+            P5 += speed * Time.deltaTime;
             float actuatorZ = Mathf.Lerp(
                 Actuator.localPosition.z,
                 targetPos4,
@@ -678,9 +678,8 @@ public class TommyGun_action : MonoBehaviour
 
     public IEnumerator exitShell()
     {
-        Rigidbody cloneShell = null;
         // Create the LastShell
-        cloneShell = Instantiate(Shell, bulletPoint.position, bulletPoint.rotation);
+        Rigidbody cloneShell = Instantiate(Shell, bulletPoint.position, bulletPoint.rotation);
         // The shell is parented to the actuator just long enough to shift it 0.05 along the
         // actuator's local z, then unparented before it is thrown.
         cloneShell.transform.parent = Actuator.transform;
@@ -710,9 +709,8 @@ public class TommyGun_action : MonoBehaviour
                     emitter.GetComponent<Renderer>().material.color = hitTarget.GetComponent<Renderer>().material.color;
                 }
 
-                GameObject cloneBullethole = null;
                 // Create a bullethole...
-                cloneBullethole = Instantiate(bulletHoleGround, hitPoint, Quaternion.LookRotation(hitPointNormal));
+                GameObject cloneBullethole = Instantiate(bulletHoleGround, hitPoint, Quaternion.LookRotation(hitPointNormal));
                 // Remove the bullethole after 5 seconds
                 Destroy(cloneBullethole.gameObject, 5);
             }
@@ -772,9 +770,9 @@ public class TommyGun_action : MonoBehaviour
             // Ricochet Sound Volume
             ricochetObject.GetComponent<AudioSource>().volume = 1.05f - distanceToTarget / 10;
 
-            int R2 = Random.Range(0, ricochetsAudio.Length);
+            int clipIndex = Random.Range(0, ricochetsAudio.Length);
             StartCoroutine(PlayAudio(
-                        ricochetObject, 0, ricochetsAudio[R2], 1));
+                        ricochetObject, 0, ricochetsAudio[clipIndex], 1));
         }
 
         StartCoroutine(PlayAudio(
